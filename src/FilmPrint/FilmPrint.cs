@@ -1,0 +1,185 @@
+using System.Windows.Forms;
+
+namespace FilmPrint
+{
+#region 列挙型：エラーコード
+    /// <summary>
+    /// エラーコード
+    /// </summary>
+    public enum ErrCode
+    {
+        NO_ERROR = 0, // エラーなし
+        /// <summary>
+        /// Codes are negative so any value below zero reads as failure and NO_ERROR alone as
+        /// success. Each group takes its own block of a thousand or a hundred, so the block
+        /// identifies the source, e.g. -11006 falls in the aj block.
+        /// </summary>
+        PROGRAM_ERROR = -10000, // アプリケーション自体の不具合によるエラー
+        NO_COMMAND = -10001, // コマンドが指定されていない
+        INVALID_COMMAND = -10002, // コマンドが不正
+        NO_OPTION = -10003, // オプションが指定されていない
+        /// <summary>
+        /// This is a separate value from INVALID_COMMAND so the screen display path can report its
+        /// own rejection.
+        /// </summary>
+        INVALID_COMMAND_2 = -10004, // コマンドが不正（画面表示専用）
+        APP_NOT_LAUNCH = -10005, // 画面表示が起動されていない
+
+        /// <summary>
+        /// Failures shared by several commands sit in this block rather than in any per-command
+        /// block.
+        /// </summary>
+        FILE_OPEN = -10100, // ファイル操作でのエラー
+        NO_SELECTED_PRINTER = -10101, // 印刷に使用するプリンターが選択されていない
+        NO_PRINT_NUM = -10102, // 印刷枚数が指定されていない
+        PRINT_DATA_NOT_FOUND = -10103, // 印刷用データファイルが見つからない
+        IS_ERROR = -10104, // プリンターがエラー状態
+        IS_INITIALIZING = -10105, // プリンターが初期化中
+        NO_PRINTER = -10106, // 指定したプリンターが見つからない
+        GET_STATUS_FAILED = -10107, // プリンターのステータス取得失敗
+        CONNECTION_FAILED = -10108, // プリンターとの通信失敗
+        PRINT_DATA_READ_FAILED = -10109, // 印刷用データファイルの読込み失敗
+        PRINT_DATA_SEND_FAILED = -10110, // 印刷用データファイルの送信失敗
+        CAN_NOT_START_PRINT = -10111, // 印刷開始コマンドの送信に失敗
+        NO_PRINT_DATA = -10112, // 印刷用データがない
+        APP_ALREADY_LAUNCHED = -10113, // 画面表示が既に起動中
+        DISPLAYED_APP_ERROR = -10114, // 起動した画面表示でのエラー
+
+        AJ_INVALID_OPTION = -11000, // aj コマンド オプションが不正
+        AJ_NO_A_OPTION = -11001, // aj コマンド -aオプションがない
+        AJ_PRINT_DATA_NOT_FOUND = -11002, // aj コマンド 印刷用データファイル見つからない
+        AJ_INVALID_PRINT_DATA = -11003, // aj コマンド 印刷用データデータファイルが不正
+        AJ_NO_Q_OPTION = -11004, // aj コマンド -Qオプションがない
+        AJ_NOT_INTEGER = -11005, // aj コマンド オプションの値が整数ではない
+        AJ_QUEUE_FULL = -11006, // aj コマンド 印刷ジョブが登録できないほどキューがいっぱい
+        AJ_OVER_PRINT_NUM = -11007, // aj コマンド 印刷ジョブで印刷する数が超過する数
+        AJ_ERROR_OCCURED = -11008, // aj コマンド エラーが発生した
+        /// <summary>
+        /// Each command block ends at its -x999 code for unclassified failures. New specific codes
+        /// belong between the block start and that value, e.g. -11009 to -11998 for aj.
+        /// </summary>
+        AJ_UNKNOWN_ERROR = -11999, // aj コマンド 原因不明のエラー
+
+        CJ_INVALID_OPTION = -12000, // cj コマンド オプションが不正
+        CJ_PROCESSING = -12001, // cj コマンド クリーニングが終わる前にプリンタの状態を変更した
+        CJ_UNKNOWN_ERROR = -12999, // cj コマンド 原因不明のエラー
+
+        SFP_INVALID_OPTION = -13000, // sfp コマンド オプションが不正
+        SFP_NO_P_OPTION = -13001, // sfp コマンド Pオプションがない
+        SFP_PRINTER_NOT_FOUND = -13002, // sfp コマンド プリンタが見つからない
+        SFP_PRINTER_NOT_CONNECTED = -13003, // sfp コマンド プリンター見つからないもしくは接続されていない
+        /// <summary>
+        /// The spelling is kept as written. Renaming the member breaks every reference to it by
+        /// name.
+        /// </summary>
+        SFP_GET_STATUS_FAILD = -13004, // sfp コマンド プリンターのステータス取得失敗
+        SFP_ALREADY_PROCESSING = -13005, // sfp コマンド 既に処理中
+        SFP_IS_ERROR = -13006, // sfp コマンド エラー中のため処理できない
+        SFP_UNKNOWN_ERROR = -13999, // sfp コマンド 原因不明のエラー
+
+        PFP_INVALID_OPTION = -14000, // pfp コマンド オプションが不正
+        PFP_NOT_PROCESSING = -14001, // pfp コマンド 処理中ではなく一時停止できない
+        PFP_UNKNOWN_ERROR = -14999, // pfp コマンド 原因不明のエラー
+
+        DJ_INVALID_OPTION = -15000, // dj コマンド オプションが不正
+        DJ_NO_J_OPTION = -15001, // dj コマンド Jオプションがない
+        DJ_NO_JOB_ID = -15002, // dj コマンド ジョブIDがない
+        DJ_NOT_FOUND = -15003, // dj コマンド ジョブIDに対するジョブが見つからない
+        DJ_PROCESSING = -15004, // dj コマンド 印刷中のジョブを削除できない
+        DJ_UNKNOWN_ERROR = -15999, // dj コマンド 原因不明のエラー
+
+        GFPS_INVALID_OPTION = -16000, // gfps コマンド オプションが不正
+        GFPS_NO_QS_OPTION = -16001, // gfps コマンド QSオプションがない
+        GFPS_NO_STATUS_PATH = -16002, // gfps コマンド ステータスファイルパスがない
+        GFPS_INVALID_STATUS_PATH = -16003, // gfps コマンド ステータスファイルパスが不正
+        GFPS_CANNOT_ACCESS = -16004, // gfps コマンド ファイルにアクセスできない
+        GFPS_UNKNOWN_ERROR = -16999, // gfps コマンド 原因不明のエラー
+
+        GJS_INVALID_OPTION = -17000, // gjs コマンド オプションが不正
+        GJS_NO_J_OPTION = -17001, // gjs コマンド Jオプションがない
+        GJS_NO_JOB_ID = -17002, // gjs コマンド ジョブIDがない
+        GJS_NO_JS_OPTION = -17003, // gjs コマンド JSオプションがない
+        GJS_NO_STATUS_PATH = -17004, // gjs コマンド ステータスファイルパスがない
+        GJS_INVALID_STATUS_PATH = -17005, // gjs コマンド ステータスファイルパスが不正
+        GJS_JOB_NOT_FOUND = -17006, // gjs コマンド ジョブが見つからない
+        GJS_CANNOT_ACCESS = -17007, // gjs コマンド ファイルにアクセスできない
+        GJS_UNKNOWN_ERROR = -17999, // gjs コマンド 原因不明のエラー
+
+        GQ_INVALID_OPTION = -18000, // gq コマンド オプションが不正
+        GQ_NO_QL_OPTION = -18001, // gq コマンド QLオプションがない
+        GQ_NO_STATUS_PATH = -18002, // gq コマンド ステータスファイルパスがない
+        GQ_INVALID_STATUS_PATH = -18003, // gq コマンド ステータスファイルパスが不正
+        GQ_CANNOT_ACCESS = -18004, // gq コマンド ファイルにアクセスできない
+        GQ_UNKNOWN_ERROR = -18999, // gq コマンド 原因不明のエラー
+
+        GL_INVALID_OPTION = -19000, // gl コマンド オプションが不正
+        GL_NO_L_OPTION = -19001, // gl コマンド Lオプションがない
+        GL_NO_STATUS_PATH = -19002, // gl コマンド ステータスファイルパスがない
+        GL_INVALID_STATUS_PATH = -19003, // gl コマンド ステータスファイルパスが不正
+        GL_CANNOT_ACCESS = -19004, // gl コマンド ファイルにアクセスできない
+        GL_UNKNOWN_ERROR = -19999, // gl コマンド 原因不明のエラー
+    }
+#endregion
+
+#region 列挙型：プリンター障害回復レベル
+    /// <summary>
+    /// プリンタ障害回復レベル
+    /// </summary>
+    public enum ErrLevel
+    {
+        /// <summary>
+        /// Levels rise with severity from 0 to 3, so comparing with &gt;= or &lt; depends on this
+        /// order staying as it is.
+        /// </summary>
+        NO_ERROR = 0, // 正常動作中にエラーが発生しそのまま回復で
+                      // きそうな障害
+        PTR_ERROR_RESTART = 1, // NOT READY、WARM UP、ERROR の海の
+                               // プロセス(E.P.P.P)動作中の書き出し不良の際に、プロセスを再
+                               // 度行えば回復できそうな障害やプロセス再起動で回復できそう
+                               // な障害
+        PTR_ERROR_NO_RESTART = 2, // ドナージャム、モータ停止急、フィルム排出不良などその
+                                  // まま電源 OFF が必要な障害
+        APP_ERROR = 3, // アプリケーションである I/F で操作を行った際
+                       // に発生した致命的な障害（アプリケーションの操作不良以外の
+                       // 障害）
+    }
+#endregion
+
+#region 列挙型：ジョブステータス
+    /// <summary>
+    /// ジョブステータス
+    /// </summary>
+    public enum JobStatus
+    {
+        /// <summary>
+        /// The numbers are assigned explicitly so an integer cast gives the same value even if
+        /// members are reordered. Keep existing values when adding states.
+        /// </summary>
+        Waiting = 0, // 待機中
+        Printing = 1, // 印刷中
+        Error = 2, // エラー
+        Finished = 3, // 印刷完了
+        /// <summary>
+        /// Deleted comes after Finished. A new state placed in between would change the values that
+        /// follow it.
+        /// </summary>
+        Deleted = 4,  // 削除
+    }
+#endregion
+
+#region 列挙型：FilmPrint ステータス
+    /// <summary>
+    /// FilmPrint ステータス
+    /// </summary>
+    public enum FilmPrintStatus
+    {
+        /// <summary>
+        /// Pause is 0, so a default or uninitialised FilmPrintStatus reads as paused, not as
+        /// processing.
+        /// </summary>
+        Pause = 0, // 一時停止
+        Processing = 1, // 処理中
+        Error = 2, // エラー
+    }
+#endregion
+}
