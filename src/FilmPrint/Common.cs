@@ -1,3 +1,5 @@
+using System;
+
 namespace FilmPrint
 {
     public class Common
@@ -7,5 +9,10 @@ namespace FilmPrint
         /// Compared exactly and case-sensitively with the /P value.
         /// </summary>
         public static readonly string VIRTUAL_PRINTER = "virtual printer";
+        /// <summary>
+        /// Mono's IPC channel is not securable and its named mutexes are not seen by other
+        /// processes.
+        /// </summary>
+        public static readonly bool IS_MONO = Type.GetType("Mono.Runtime") != null;
     }
 }

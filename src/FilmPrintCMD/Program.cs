@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;
 using System.Threading;
@@ -131,7 +132,7 @@ namespace FilmPrintCMD
             IpcClientChannel clientChannel = new IpcClientChannel();
             // The channel must be unregistered in finally; registering the same default channel
             // again in this process would fail.
-            ChannelServices.RegisterChannel(clientChannel, true);
+            ChannelServices.RegisterChannel(clientChannel, !IS_MONO);
             FilmPrint.RemoteFilmPrint remObject = (FilmPrint.RemoteFilmPrint)Activator.GetObject(
                 typeof(FilmPrint.RemoteFilmPrint),
                 @"ipc://FilmPrintProcess/FilmPrint");
@@ -139,8 +140,9 @@ namespace FilmPrintCMD
             try
             {
                 // GetObject only builds a proxy; checking the mutex first avoids a remote call
-                // that would fail when the application is absent.
-                if (CheckFilmPrintStarted())
+                // that would fail when the application is absent. Under Mono the mutex is not
+                // seen across processes, so the failed call itself tells.
+                if (IS_MONO || CheckFilmPrintStarted())
                 {
                     switch (paser[""])
                     {
@@ -179,6 +181,10 @@ namespace FilmPrintCMD
                 // -10005: the application is not running.
                 return -10005;
             }
+            catch (RemotingException) when (IS_MONO)
+            {
+                return -10005;
+            }
             finally
             {
                 ChannelServices.UnregisterChannel(clientChannel);
@@ -199,7 +205,7 @@ namespace FilmPrintCMD
                 return -11001;
             if (paser["Q"].IsExist())
             {
-                if (!paser["Q"].IsInteger())
+                if (!paser["Q"].IsInteger() || paser["Q"].ToInteger() < 0)
                     return -11005;
             }
             else
@@ -208,8 +214,9 @@ namespace FilmPrintCMD
         }
         int ExecuteAddJob(FilmPrint.RemoteFilmPrint remObjFilmPrint)
         {
-            string filePath = paser["A"];
-            // IsInteger accepted negatives, but Convert.ToUInt32 throws on them.
+            // The application opens the file from its own folder, so it gets the full path.
+            string filePath = paser["A"].ToFilePath();
+            // CheckAddJob has rejected negatives, which Convert.ToUInt32 would throw on.
             uint num = Convert.ToUInt32(paser["Q"]);
             string jobId = "";
             int ret = remObjFilmPrint.AddJob(
@@ -226,7 +233,7 @@ namespace FilmPrintCMD
                 return -15000;
             if (paser["J"].IsExist())
             {
-                if (paser["J"].IsNull())
+                if (paser["J"].IsNullOrEmpty())
                     return -15002;
             }
             else
@@ -324,7 +331,7 @@ namespace FilmPrintCMD
                 return -17000;
             if (paser["J"].IsExist())
             {
-                if (paser["J"].IsNull())
+                if (paser["J"].IsNullOrEmpty())
                     return -17002;
             }
             else
