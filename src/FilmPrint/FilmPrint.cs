@@ -1,3 +1,9 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Globalization;
+using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace FilmPrint
@@ -180,6 +186,218 @@ namespace FilmPrint
         Pause = 0, // 一時停止
         Processing = 1, // 処理中
         Error = 2, // エラー
+    }
+#endregion
+
+#region 画面
+    /// <summary>
+    /// Main window: lists the jobs, answers the commands RemoteFilmPrint forwards and, while
+    /// Processing, prints one copy each timer tick. The handlers run on remoting threads, so
+    /// the state is only touched under lockObj.
+    /// </summary>
+    public class FilmPrintForm : Form
+    {
+        readonly object lockObj = new object();
+        readonly List<Job> jobs = new List<Job>();
+        readonly List<string> log = new List<string>();
+        FilmPrintStatus status = FilmPrintStatus.Pause;
+        string printer;
+        Error error = new Error(ErrCode.NO_ERROR, ErrLevel.NO_ERROR);
+        int lastJobID = 0;
+
+        readonly ListView jobList = new ListView();
+        readonly Label statusLine = new Label();
+        readonly Timer timer = new Timer();
+
+        public FilmPrintForm(RemoteFilmPrint remObject)
+        {
+            Text = "FilmPrint";
+            Size = new Size(640, 360);
+            jobList.View = View.Details;
+            jobList.Dock = DockStyle.Fill;
+            jobList.Columns.Add("ID", 60);
+            jobList.Columns.Add("File", 340);
+            jobList.Columns.Add("Copies", 80);
+            jobList.Columns.Add("Status", 100);
+            statusLine.Dock = DockStyle.Bottom;
+            Controls.Add(jobList);
+            Controls.Add(statusLine);
+
+            remObject.OnAddJob += AddJob;
+            remObject.OnClearJob += () => Received("ClearJob", ClearJob);
+            remObject.OnDeleteJob += jobID => Received("DeleteJob " + jobID, () => DeleteJob(jobID));
+            remObject.OnStartFilmPrint += printer => Received("StartFilmPrint " + printer, () => StartFilmPrint(printer));
+            remObject.OnPauseFilmPrint += () => Received("PauseFilmPrint", PauseFilmPrint);
+            remObject.OnGetFilmPrintStatus += filename => Received("GetFilmPrintStatus " + filename,
+                () => WriteFile(filename, ErrCode.GFPS_CANNOT_ACCESS, $"{(int)status},{(int)error.code},{(int)error.level}"));
+            remObject.OnGetJobStatus += (jobID, filename) => Received("GetJobStatus " + jobID + " " + filename, () => GetJobStatus(jobID, filename));
+            remObject.OnGetQueue += filename => Received("GetQueue " + filename,
+                () => WriteFile(filename, ErrCode.GQ_CANNOT_ACCESS, jobs.Select(job =>
+                    $"{job.jobID},{job.fileName},{job.printNum},{job.complatedNum},{(int)job.GetJobStatus()}").ToArray()));
+            remObject.OnGetLog += filename => Received("GetLog " + filename, () => WriteFile(filename, ErrCode.GL_CANNOT_ACCESS, log.ToArray()));
+
+            timer.Interval = 500;
+            timer.Tick += (sender, e) => OnTick();
+            timer.Start();
+        }
+        /// <summary>
+        /// Runs a command under the lock and logs it with its result.
+        /// </summary>
+        int Received(string command, Func<ErrCode> handler)
+        {
+            lock (lockObj)
+            {
+                ErrCode ret = handler();
+                Log(command + " : " + (int)ret);
+                return (int)ret;
+            }
+        }
+        void Log(string text)
+        {
+            log.Add(DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + " " + text);
+        }
+        ErrCode WriteFile(string filename, ErrCode cannotAccess, params string[] lines)
+        {
+            try
+            {
+                File.WriteAllLines(filename, lines);
+            }
+            catch
+            {
+                return cannotAccess;
+            }
+            return ErrCode.NO_ERROR;
+        }
+        Job FindJob(string jobID)
+        {
+            return jobs.FirstOrDefault(job => job.jobID == jobID);
+        }
+        int AddJob(string filePath, uint num, ref string jobID)
+        {
+            string newID = jobID;
+            int ret = Received("AddJob " + filePath + " " + num, () =>
+            {
+                if (!File.Exists(filePath))
+                    return ErrCode.AJ_PRINT_DATA_NOT_FOUND;
+                try
+                {
+                    using (Image.FromFile(filePath)) { }
+                }
+                catch
+                {
+                    return ErrCode.AJ_INVALID_PRINT_DATA;
+                }
+                newID = (++lastJobID).ToString();
+                jobs.Add(new Job(newID, filePath, (int)num));
+                return ErrCode.NO_ERROR;
+            });
+            jobID = newID;
+            return ret;
+        }
+        ErrCode DeleteJob(string jobID)
+        {
+            Job job = FindJob(jobID);
+            if (job == null)
+                return ErrCode.DJ_NOT_FOUND;
+            if (job.GetJobStatus() == JobStatus.Printing)
+                return ErrCode.DJ_PROCESSING;
+            job.SetJobStatus(JobStatus.Deleted);
+            return ErrCode.NO_ERROR;
+        }
+        ErrCode ClearJob()
+        {
+            if (status == FilmPrintStatus.Processing)
+                return ErrCode.CJ_PROCESSING;
+            jobs.Clear();
+            return ErrCode.NO_ERROR;
+        }
+        ErrCode StartFilmPrint(string printer)
+        {
+            if (status == FilmPrintStatus.Processing)
+                return ErrCode.SFP_ALREADY_PROCESSING;
+            if (status == FilmPrintStatus.Error && error.level >= ErrLevel.PTR_ERROR_NO_RESTART)
+                return ErrCode.SFP_IS_ERROR;
+            if (printer != Common.VIRTUAL_PRINTER)
+                return ErrCode.SFP_PRINTER_NOT_FOUND;
+            this.printer = printer;
+            error = new Error(ErrCode.NO_ERROR, ErrLevel.NO_ERROR);
+            foreach (Job job in jobs.Where(job => job.GetJobStatus() == JobStatus.Error))
+                job.SetJobStatus(JobStatus.Waiting);
+            status = FilmPrintStatus.Processing;
+            return ErrCode.NO_ERROR;
+        }
+        ErrCode PauseFilmPrint()
+        {
+            if (status != FilmPrintStatus.Processing)
+                return ErrCode.PFP_NOT_PROCESSING;
+            status = FilmPrintStatus.Pause;
+            foreach (Job job in jobs.Where(job => job.GetJobStatus() == JobStatus.Printing))
+                job.SetJobStatus(JobStatus.Waiting);
+            return ErrCode.NO_ERROR;
+        }
+        ErrCode GetJobStatus(string jobID, string filename)
+        {
+            Job job = FindJob(jobID);
+            if (job == null)
+                return ErrCode.GJS_JOB_NOT_FOUND;
+            return WriteFile(filename, ErrCode.GJS_CANNOT_ACCESS,
+                $"{(int)job.GetJobStatus()},{job.complatedNum},{job.printNum}");
+        }
+        void OnTick()
+        {
+            lock (lockObj)
+            {
+                if (status == FilmPrintStatus.Processing)
+                    PrintNextCopy();
+                jobList.BeginUpdate();
+                jobList.Items.Clear();
+                foreach (Job job in jobs)
+                    jobList.Items.Add(new ListViewItem(new[] {
+                        job.jobID, job.fileName, job.complatedNum + "/" + job.printNum, job.GetJobStatus().ToString() }));
+                jobList.EndUpdate();
+                statusLine.Text = $"{status}    Printer: {printer}    Error: {error.code}";
+            }
+        }
+        void PrintNextCopy()
+        {
+            Job job = jobs.FirstOrDefault(j => j.GetJobStatus() == JobStatus.Waiting || j.GetJobStatus() == JobStatus.Printing);
+            if (job == null)
+                return;
+            job.SetJobStatus(JobStatus.Printing);
+            job.IncrementCompNum();
+            ErrCode ret = PrintCopy(job.fileName);
+            if (ret != ErrCode.NO_ERROR)
+            {
+                job.DecrementCompNum();
+                job.SetJobStatus(JobStatus.Error);
+                status = FilmPrintStatus.Error;
+                error = new Error(ret, ErrLevel.PTR_ERROR_RESTART);
+                Log($"Job {job.jobID} failed : {(int)ret}");
+                return;
+            }
+            Log($"Job {job.jobID} copy {job.complatedNum}/{job.printNum} printed");
+            if (job.Complated())
+            {
+                job.SetJobStatus(JobStatus.Finished);
+                Log($"Job {job.jobID} finished");
+            }
+        }
+        /// <summary>
+        /// Prints one copy of the file on the selected printer; the virtual printer takes it as
+        /// printed once the file is read.
+        /// </summary>
+        ErrCode PrintCopy(string fileName)
+        {
+            try
+            {
+                File.ReadAllBytes(fileName);
+            }
+            catch
+            {
+                return ErrCode.PRINT_DATA_READ_FAILED;
+            }
+            return ErrCode.NO_ERROR;
+        }
     }
 #endregion
 }

@@ -23,6 +23,10 @@ namespace FilmPrint
         {
             this.status = status;
         }
+        public JobStatus GetJobStatus()
+        {
+            return status;
+        }
         public void IncrementCompNum()
         { 
             complatedNum++;
