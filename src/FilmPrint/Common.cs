@@ -10,6 +10,10 @@ namespace FilmPrint
         /// </summary>
         public static readonly string VIRTUAL_PRINTER = "virtual printer";
         /// <summary>
+        /// Raw printing port of a network film printer.
+        /// </summary>
+        public const int RAW_PRINT_PORT = 9100;
+        /// <summary>
         /// Mono's IPC channel is not securable and its named mutexes are not seen by other
         /// processes.
         /// </summary>

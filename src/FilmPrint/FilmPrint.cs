@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Drawing.Printing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Windows.Forms;
 
 namespace FilmPrint
@@ -202,6 +205,7 @@ namespace FilmPrint
         readonly List<string> log = new List<string>();
         FilmPrintStatus status = FilmPrintStatus.Pause;
         string printer;
+        bool networkPrinter;
         Error error = new Error(ErrCode.NO_ERROR, ErrLevel.NO_ERROR);
         int lastJobID = 0;
 
@@ -317,9 +321,26 @@ namespace FilmPrint
                 return ErrCode.SFP_ALREADY_PROCESSING;
             if (status == FilmPrintStatus.Error && error.level >= ErrLevel.PTR_ERROR_NO_RESTART)
                 return ErrCode.SFP_IS_ERROR;
-            if (printer != Common.VIRTUAL_PRINTER)
+            bool network = false;
+            if (printer == Common.VIRTUAL_PRINTER || PrinterSettings.InstalledPrinters.Cast<string>().Contains(printer))
+            {
+            }
+            else if (IPAddress.TryParse(printer, out IPAddress address) && address.AddressFamily == AddressFamily.InterNetwork)
+            {
+                network = true;
+                try
+                {
+                    using (new TcpClient(printer, Common.RAW_PRINT_PORT)) { }
+                }
+                catch (SocketException)
+                {
+                    return ErrCode.SFP_PRINTER_NOT_CONNECTED;
+                }
+            }
+            else
                 return ErrCode.SFP_PRINTER_NOT_FOUND;
             this.printer = printer;
+            networkPrinter = network;
             error = new Error(ErrCode.NO_ERROR, ErrLevel.NO_ERROR);
             foreach (Job job in jobs.Where(job => job.GetJobStatus() == JobStatus.Error))
                 job.SetJobStatus(JobStatus.Waiting);
@@ -388,15 +409,73 @@ namespace FilmPrint
         /// </summary>
         ErrCode PrintCopy(string fileName)
         {
+            byte[] data;
             try
             {
-                File.ReadAllBytes(fileName);
+                data = File.ReadAllBytes(fileName);
             }
             catch
             {
                 return ErrCode.PRINT_DATA_READ_FAILED;
             }
+            if (printer == Common.VIRTUAL_PRINTER)
+                return ErrCode.NO_ERROR;
+            if (networkPrinter)
+                return SendToNetworkPrinter(data);
+            try
+            {
+                PrintImage(data);
+            }
+            catch
+            {
+                return ErrCode.PRINT_DATA_SEND_FAILED;
+            }
             return ErrCode.NO_ERROR;
+        }
+        /// <summary>
+        /// Raw printing: the file's bytes over one connection a copy.
+        /// </summary>
+        ErrCode SendToNetworkPrinter(byte[] data)
+        {
+            TcpClient client;
+            try
+            {
+                client = new TcpClient(printer, Common.RAW_PRINT_PORT);
+            }
+            catch (SocketException)
+            {
+                return ErrCode.CONNECTION_FAILED;
+            }
+            try
+            {
+                using (client)
+                    client.GetStream().Write(data, 0, data.Length);
+            }
+            catch
+            {
+                return ErrCode.PRINT_DATA_SEND_FAILED;
+            }
+            return ErrCode.NO_ERROR;
+        }
+        /// <summary>
+        /// Draws the image on the installed printer, fitted to the page's margins with its aspect
+        /// kept, with no progress dialog.
+        /// </summary>
+        void PrintImage(byte[] data)
+        {
+            using (Image image = Image.FromStream(new MemoryStream(data)))
+            using (PrintDocument document = new PrintDocument())
+            {
+                document.PrinterSettings.PrinterName = printer;
+                document.PrintController = new StandardPrintController();
+                document.PrintPage += (sender, e) =>
+                {
+                    Rectangle bounds = e.MarginBounds;
+                    float scale = Math.Min((float)bounds.Width / image.Width, (float)bounds.Height / image.Height);
+                    e.Graphics.DrawImage(image, bounds.X, bounds.Y, image.Width * scale, image.Height * scale);
+                };
+                document.Print();
+            }
         }
     }
 #endregion

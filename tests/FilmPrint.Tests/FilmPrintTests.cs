@@ -3,8 +3,11 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
-using System.Text.RegularExpressions;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 using static FilmPrint.Tests.Programs;
 
@@ -142,6 +145,68 @@ namespace FilmPrint.Tests
             Assert.Contains(lines, line => line.Contains("AddJob") && line.EndsWith(" : 0"));
             Assert.Contains(lines, line => line.Contains("Job 1 copy 1/1 printed"));
             Assert.Contains(lines, line => line.Contains("Job 1 finished"));
+        }
+
+        /// <summary>
+        /// The bytes of each of the next count connections, as a network film printer gets them.
+        /// </summary>
+        static Task<byte[][]> Receive(TcpListener printer, int count)
+        {
+            return Task.Run(() => Enumerable.Range(0, count).Select(i =>
+            {
+                using (TcpClient client = printer.AcceptTcpClient())
+                using (var data = new MemoryStream())
+                {
+                    client.GetStream().CopyTo(data);
+                    return data.ToArray();
+                }
+            }).ToArray());
+        }
+
+        [Fact]
+        public async Task NetworkPrinterGetsEachCopy()
+        {
+            var printer = new TcpListener(IPAddress.Loopback, Common.RAW_PRINT_PORT);
+            printer.Start();
+            try
+            {
+                Task<byte[][]> received = Receive(printer, 3);
+                AddJob("film.png", 2);
+                Assert.Equal(0, Cmd("StartFilmPrint", "/P", "127.0.0.1").code);
+                Assert.Equal("3,2,2", WaitFor(() => JobStatus("1"), "3,2,2"));
+                Assert.Same(received, await Task.WhenAny(received, Task.Delay(10000)));
+                byte[] film = File.ReadAllBytes(Path.Combine(Dir, "film.png"));
+                Assert.Equal(new[] { film, film }, (await received).Where(data => data.Length > 0));
+            }
+            finally
+            {
+                printer.Stop();
+            }
+        }
+
+        [Fact]
+        public void NetworkPrinterThatGoesAwayTurnsToError()
+        {
+            var printer = new TcpListener(IPAddress.Loopback, Common.RAW_PRINT_PORT);
+            printer.Start();
+            Assert.Equal(0, Cmd("StartFilmPrint", "/P", "127.0.0.1").code);
+            printer.Stop();
+            AddJob("film.png", 1);
+            Assert.Equal("2,-10108,1", WaitFor(() => Read("GetFilmPrintStatus", "/QS"), "2,-10108,1"));
+            Assert.Equal("2,0,1", JobStatus("1"));
+            Assert.Equal(Code(ErrCode.SFP_PRINTER_NOT_CONNECTED), Cmd("StartFilmPrint", "/P", "127.0.0.1").code);
+
+            printer.Start();
+            try
+            {
+                Receive(printer, 2);
+                Assert.Equal(0, Cmd("StartFilmPrint", "/P", "127.0.0.1").code);
+                Assert.Equal("3,1,1", WaitFor(() => JobStatus("1"), "3,1,1"));
+            }
+            finally
+            {
+                printer.Stop();
+            }
         }
     }
 }
