@@ -319,7 +319,7 @@ namespace FilmPrint
         {
             if (status == FilmPrintStatus.Processing)
                 return ErrCode.SFP_ALREADY_PROCESSING;
-            if (status == FilmPrintStatus.Error && error.level >= ErrLevel.PTR_ERROR_NO_RESTART)
+            if (error.level >= ErrLevel.PTR_ERROR_NO_RESTART)
                 return ErrCode.SFP_IS_ERROR;
             bool network = false;
             if (printer == Common.VIRTUAL_PRINTER || PrinterSettings.InstalledPrinters.Cast<string>().Contains(printer))
