@@ -311,10 +311,10 @@ namespace FilmPrintCMD
         /// </summary>
         public static Rectangle Spread(this RectangleF rect)
         {
-            int x1 = rect.Left.Spread();
-            int x2 = rect.Right.Spread();
-            int y1 = rect.Top.Spread();
-            int y2 = rect.Bottom.Spread();
+            int x1 = (int)Math.Floor(rect.Left);
+            int x2 = (int)Math.Ceiling(rect.Right);
+            int y1 = (int)Math.Floor(rect.Top);
+            int y2 = (int)Math.Ceiling(rect.Bottom);
             return new Rectangle(x1, y1, (x2-x1), (y2-y1));
         }
         /// <summary>

@@ -265,10 +265,10 @@ namespace FilmPrintCMD
                 if (paser["P"] == VIRTUAL_PRINTER)
                 {
                 }
-                else if (paser["P"].IsExist() && !paser["P"].IsPrinter())
+                else if (paser["P"].IsExist() && !paser["P"].IsPrinter() && !paser["P"].IsIPAddress())
                 {
                     // A host name that is not an installed printer is replaced with its IPv4
-                    // address before it is sent.
+                    // address before it is sent; an IPv4 address is sent as given.
                     if (paser["P"].IsHostName())
                         paser["P"] = paser["P"].ToIPAddress();
                     else

@@ -1,4 +1,6 @@
+using System.Drawing;
 using System.IO;
+using FilmPrintCMD;
 using Xunit;
 using static FilmPrint.Tests.Programs;
 
@@ -42,6 +44,13 @@ namespace FilmPrint.Tests
             var (code, output) = Cmd("GetQueue", "/QL", "q.txt");
             Assert.Equal(Code(ErrCode.APP_NOT_LAUNCH), code);
             Assert.Equal("", output);
+        }
+
+        [Fact]
+        public void SpreadGrowsToWholePixels()
+        {
+            Assert.Equal(new Rectangle(0, 0, 3, 3), new RectangleF(0.5f, 0.5f, 2f, 2f).Spread());
+            Assert.Equal(new Rectangle(-3, -3, 3, 3), new RectangleF(-2.5f, -2.5f, 2f, 2f).Spread());
         }
     }
 }
