@@ -14,9 +14,9 @@ namespace FilmPrint
         {
             if (OnAddJob != null)
                 return OnAddJob(filePath, num, ref jobID);
-            // -10000 here means no handler is attached, which the caller cannot tell apart from
-            // its own -10000.
-            return -10000;
+            // PROGRAM_ERROR here means no handler is attached, which the caller cannot tell apart
+            // from its own PROGRAM_ERROR.
+            return (int)ErrCode.PROGRAM_ERROR;
         }
 
         public delegate int ClearJobEventHandler();
@@ -25,7 +25,7 @@ namespace FilmPrint
         {
             if (OnClearJob != null)
                 return OnClearJob();
-            return -10000;
+            return (int)ErrCode.PROGRAM_ERROR;
         }
 
         public delegate int DeleteJobEventHandler(string jobID);
@@ -34,7 +34,7 @@ namespace FilmPrint
         {
             if (OnDeleteJob != null)
                 return OnDeleteJob(jobID);
-            return -10000;
+            return (int)ErrCode.PROGRAM_ERROR;
         }
 
         public delegate int StartFilmPrintEventHandler(string printer);
@@ -43,7 +43,7 @@ namespace FilmPrint
         {
             if (OnStartFilmPrint != null)
                 return OnStartFilmPrint(printer);
-            return -10000;
+            return (int)ErrCode.PROGRAM_ERROR;
         }
 
         public delegate int PauseFilmPrintEventHandler();
@@ -52,7 +52,7 @@ namespace FilmPrint
         {
             if (OnPauseFilmPrint != null)
                 return OnPauseFilmPrint();
-            return -10000;
+            return (int)ErrCode.PROGRAM_ERROR;
         }
 
         public delegate int GetFilmPrintStatusEventHandler(string filename);
@@ -61,7 +61,7 @@ namespace FilmPrint
         {
             if (OnGetFilmPrintStatus != null)
                 return OnGetFilmPrintStatus(filename);
-            return -10000;
+            return (int)ErrCode.PROGRAM_ERROR;
         }
 
         public delegate int GetJobStatusEventHandler(string jobID, string filename);
@@ -70,7 +70,7 @@ namespace FilmPrint
         {
             if(OnGetJobStatus != null)
                 return OnGetJobStatus(jobID, filename);
-            return -10000;
+            return (int)ErrCode.PROGRAM_ERROR;
         }
 
         public delegate int GetQueueEventHandler(string filename);
@@ -79,7 +79,7 @@ namespace FilmPrint
         {
             if(OnGetQueue != null)
                 return OnGetQueue(filename);
-            return -10000;
+            return (int)ErrCode.PROGRAM_ERROR;
         }
 
         public delegate int GetLogEventHandler(string filename);
@@ -88,7 +88,7 @@ namespace FilmPrint
         {
             if (OnGetLog != null)
                 return OnGetLog(filename);
-            return -10000;
+            return (int)ErrCode.PROGRAM_ERROR;
         }
 
         /// <summary>

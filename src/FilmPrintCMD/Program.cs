@@ -4,6 +4,7 @@ using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;
 using System.Threading;
+using FilmPrint;
 using static FilmPrint.Common;
 
 namespace FilmPrintCMD
@@ -27,7 +28,7 @@ namespace FilmPrintCMD
         {
             int ret = paser.Parse(args);
             if (ret < 0)
-                ret = -10000;
+                ret = (int)ErrCode.PROGRAM_ERROR;
             if (ret >= 0)
                 ret = Check();
             if (ret >= 0)
@@ -65,10 +66,10 @@ namespace FilmPrintCMD
                     case "GetLog":
                         return CheckGetLog();
                     default:
-                        return -10002;
+                        return (int)ErrCode.INVALID_COMMAND;
                 }
             }
-            return -10001;
+            return (int)ErrCode.NO_COMMAND;
         }
         int Execute()
         {
@@ -87,7 +88,7 @@ namespace FilmPrintCMD
                 case "GetLog":
                     return ExecuteWithICP();
                 default:
-                    return -10004;
+                    return (int)ErrCode.INVALID_COMMAND_2;
             }
         }
         /// <summary>
@@ -174,16 +175,15 @@ namespace FilmPrintCMD
                             ret = ExecuteGetLog(remObject);
                             break;
                         default:
-                            return -10004;
+                            return (int)ErrCode.INVALID_COMMAND_2;
                     }
                     return ret;
                 }
-                // -10005: the application is not running.
-                return -10005;
+                return (int)ErrCode.APP_NOT_LAUNCH;
             }
             catch (RemotingException) when (IS_MONO)
             {
-                return -10005;
+                return (int)ErrCode.APP_NOT_LAUNCH;
             }
             finally
             {
@@ -193,23 +193,23 @@ namespace FilmPrintCMD
         int CheckAddJob()
         {
             if (!paser.AllowKeys("", "A", "Q"))
-                return -11000;
+                return (int)ErrCode.AJ_INVALID_OPTION;
             // /A must name an existing file and /Q an integer; missing and invalid switches get
             // separate codes.
             if (paser["A"].IsExist())
             {
                 if (!paser["A"].IsFileExist())
-                    return -11002;
+                    return (int)ErrCode.AJ_PRINT_DATA_NOT_FOUND;
             }
             else
-                return -11001;
+                return (int)ErrCode.AJ_NO_A_OPTION;
             if (paser["Q"].IsExist())
             {
                 if (!paser["Q"].IsInteger() || paser["Q"].ToInteger() < 0)
-                    return -11005;
+                    return (int)ErrCode.AJ_NOT_INTEGER;
             }
             else
-                return -11004;
+                return (int)ErrCode.AJ_NO_Q_OPTION;
             return 0;
         }
         int ExecuteAddJob(FilmPrint.RemoteFilmPrint remObjFilmPrint)
@@ -230,14 +230,14 @@ namespace FilmPrintCMD
         int CheckDeleteJob()
         {
             if (!paser.AllowKeys("", "J"))
-                return -15000;
+                return (int)ErrCode.DJ_INVALID_OPTION;
             if (paser["J"].IsExist())
             {
                 if (paser["J"].IsNullOrEmpty())
-                    return -15002;
+                    return (int)ErrCode.DJ_NO_JOB_ID;
             }
             else
-                return -15001;
+                return (int)ErrCode.DJ_NO_J_OPTION;
             return 0;
         }
         int ExecuteDeleteJob(FilmPrint.RemoteFilmPrint remObjFilmPrint)
@@ -248,7 +248,7 @@ namespace FilmPrintCMD
         int CheckClearJob()
         {
             if (!paser.AllowKeys(""))
-                return -12000;
+                return (int)ErrCode.CJ_INVALID_OPTION;
             return 0;
         }
         int ExecuteClearJob(FilmPrint.RemoteFilmPrint remObjFilmPrint)
@@ -258,7 +258,7 @@ namespace FilmPrintCMD
         int CheckStartFilmPrint()
         {
             if (!paser.AllowKeys("", "P"))
-                return -13000;
+                return (int)ErrCode.SFP_INVALID_OPTION;
             if (paser["P"].IsExist())
             {
                 // The virtual printer name skips the installed-printer check.
@@ -274,14 +274,14 @@ namespace FilmPrintCMD
                     else
                     {
                         if (!paser["P"].IsPrinter() && !paser["P"].IsIPAddress())
-                            return -13002;
+                            return (int)ErrCode.SFP_PRINTER_NOT_FOUND;
                         else
-                            return -13999;
+                            return (int)ErrCode.SFP_UNKNOWN_ERROR;
                     }
                 }
             }
             else
-                return -13001;
+                return (int)ErrCode.SFP_NO_P_OPTION;
             return 0;
         }
         int ExecuteStartFilmPrint(FilmPrint.RemoteFilmPrint remObjFilmPrint)
@@ -292,7 +292,7 @@ namespace FilmPrintCMD
         int CheckPauseFilmPrint()
         {
             if (!paser.AllowKeys(""))
-                return -14000;
+                return (int)ErrCode.PFP_INVALID_OPTION;
             return 0;
         }
         int ExecutePauseFilmPrint(FilmPrint.RemoteFilmPrint remObjFilmPrint)
@@ -302,18 +302,18 @@ namespace FilmPrintCMD
         int CheckGetFilmPrintStatus()
         {
             if (!paser.AllowKeys("", "QS"))
-                return -16000;
+                return (int)ErrCode.GFPS_INVALID_OPTION;
             if (paser["QS"].IsExist())
             {
                 if (paser["QS"].IsNull() || paser["QS"].IsEmpty())
-                    return -16002;
+                    return (int)ErrCode.GFPS_NO_STATUS_PATH;
                 else if (!paser["QS"].IsFilePath())
-                    return -16003;
+                    return (int)ErrCode.GFPS_INVALID_STATUS_PATH;
                 else if (paser["QS"].IsExist() && !paser["QS"].IsEmptyOrFilePath())
-                    return -16003;
+                    return (int)ErrCode.GFPS_INVALID_STATUS_PATH;
             }
             else
-                return -16001;
+                return (int)ErrCode.GFPS_NO_QS_OPTION;
             return 0;
         }
         int ExecuteGetFilmPrintStatus(FilmPrint.RemoteFilmPrint remObjFilmPrint)
@@ -328,25 +328,25 @@ namespace FilmPrintCMD
         int CheckGetJobStatus()
         {
             if (!paser.AllowKeys("", "J", "JS"))
-                return -17000;
+                return (int)ErrCode.GJS_INVALID_OPTION;
             if (paser["J"].IsExist())
             {
                 if (paser["J"].IsNullOrEmpty())
-                    return -17002;
+                    return (int)ErrCode.GJS_NO_JOB_ID;
             }
             else
-                return -17001;
+                return (int)ErrCode.GJS_NO_J_OPTION;
             if (paser["JS"].IsExist())
             {
                 if (paser["JS"].IsNull() || paser["JS"].IsEmpty())
-                    return -17004;
+                    return (int)ErrCode.GJS_NO_STATUS_PATH;
                 else if (!paser["JS"].IsFilePath())
-                    return -17005;
+                    return (int)ErrCode.GJS_INVALID_STATUS_PATH;
                 else if (paser["JS"].IsExist() && !paser["JS"].IsEmptyOrFilePath())
-                    return -17005;
+                    return (int)ErrCode.GJS_INVALID_STATUS_PATH;
             }
             else
-                return -17003;
+                return (int)ErrCode.GJS_NO_JS_OPTION;
             return 0;
         }
         int ExecuteGetJobStatus(FilmPrint.RemoteFilmPrint remObjFilmPrint)
@@ -360,18 +360,18 @@ namespace FilmPrintCMD
         int CheckGetQueue()
         {
             if (!paser.AllowKeys("", "QL"))
-                return -18000;
+                return (int)ErrCode.GQ_INVALID_OPTION;
             if (paser["QL"].IsExist())
             {
                 if (paser["QL"].IsNull() || paser["QL"].IsEmpty())
-                    return -18002;
+                    return (int)ErrCode.GQ_NO_STATUS_PATH;
                 else if (!paser["QL"].IsFilePath())
-                    return -18003;
+                    return (int)ErrCode.GQ_INVALID_STATUS_PATH;
                 else if (paser["QL"].IsExist() && !paser["QL"].IsEmptyOrFilePath())
-                    return -18003;
+                    return (int)ErrCode.GQ_INVALID_STATUS_PATH;
             }
             else
-                return -18001;
+                return (int)ErrCode.GQ_NO_QL_OPTION;
             return 0;
         }
         int ExecuteGetQueue(FilmPrint.RemoteFilmPrint remObjFilmPrint)
@@ -384,18 +384,18 @@ namespace FilmPrintCMD
         int CheckGetLog()
         {
             if (!paser.AllowKeys("", "L"))
-                return -19000;
+                return (int)ErrCode.GL_INVALID_OPTION;
             if (paser["L"].IsExist())
             {
                 if (paser["L"].IsNull() || paser["L"].IsEmpty())
-                    return -19002;
+                    return (int)ErrCode.GL_NO_STATUS_PATH;
                 else if (!paser["L"].IsFilePath())
-                    return -19003;
+                    return (int)ErrCode.GL_INVALID_STATUS_PATH;
                 else if (paser["L"].IsExist() && !paser["L"].IsEmptyOrFilePath())
-                    return -19003;
+                    return (int)ErrCode.GL_INVALID_STATUS_PATH;
             }
             else
-                return -19001;
+                return (int)ErrCode.GL_NO_L_OPTION;
             return 0;
         }
         int ExecuteGetLog(FilmPrint.RemoteFilmPrint remObjFilmPrint)
