@@ -18,8 +18,8 @@ namespace FilmPrint
         [STAThread]
         static void Main()
         {
-            const string AppGuid = "FilmPrint";
-            using (var mtx = new Mutex(false, AppGuid))
+            const string MutexName = "FilmPrint";
+            using (var mtx = new Mutex(false, MutexName))
             {
                 bool bOwned;
                 try

@@ -97,8 +97,8 @@ namespace FilmPrintCMD
         /// </summary>
         bool CheckFilmPrintStarted()
         {
-            const string AppGuid = "FilmPrint";
-            using (var mtx = new Mutex(false, AppGuid))
+            const string MutexName = "FilmPrint";
+            using (var mtx = new Mutex(false, MutexName))
             {
                 bool bCanCreate = false;
                 try
