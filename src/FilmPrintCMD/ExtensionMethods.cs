@@ -341,8 +341,8 @@ namespace FilmPrintCMD
             float cos = (float)Math.Cos(angle);
             float sin = (float)Math.Sin(angle);
             return pts.Select(p=>new PointF(
-                (float)(p.X*cos - p.Y*sin),
-                (float)(p.X*sin + p.Y*cos)
+                p.X*cos - p.Y*sin,
+                p.X*sin + p.Y*cos
                 )).ToArray();
         }
     }
